@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BoardStub;
+using HID;
+using Xunit;
+
+namespace USB_ISP.Tests
+{
+    [Collection("HID_ROOT")]
+    public class StartTests
+    {
+        [Theory]
+        [InlineData(500)]
+        public void Start_ProgramsTheBinBesideTheProgramIntoTheBoard(int length)
+        {
+            string written = Path.GetTempFileName();
+            Board board = new Board(written);
+            Thread boardThread = new Thread(board.Run) { IsBackground = true };
+            boardThread.Start();
+            Environment.SetEnvironmentVariable("HID_ROOT", board.Root);
+
+            byte[] image = new byte[length];
+            new Random(length).NextBytes(image);
+            string bin = Path.Combine(Application.StartupPath, "image.bin");
+            File.WriteAllBytes(bin, image);
+            try
+            {
+                Form1 form = new Form1();
+                form.Show();
+                ((Button)form.Controls["button2"]).PerformClick();
+                Hid hid = (Hid)typeof(Form1).GetField("myHid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Stopwatch clock = Stopwatch.StartNew();
+                while ((form.Controls["updateStateLabel"].Text != "Update successfully" || hid.Opened) && clock.Elapsed.TotalSeconds < 60)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+
+                Assert.True(boardThread.Join(0));
+                Assert.Equal(image, File.ReadAllBytes(written));
+                Assert.Equal("Update successfully", form.Controls["updateStateLabel"].Text);
+                Assert.Equal(100, ((ProgressBar)form.Controls["progressBar1"]).Value);
+                Assert.False(hid.Opened);
+                form.Close();
+            }
+            finally
+            {
+                File.Delete(bin);
+            }
+        }
+    }
+}
