@@ -23,6 +23,7 @@ namespace USB_ISP
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
             this.updateStateLabel = new System.Windows.Forms.Label();
+            this.button3 = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // button2
@@ -106,12 +107,31 @@ namespace USB_ISP
             this.updateStateLabel.Text = "state";
             this.updateStateLabel.Visible = false;
             // 
+            // button3
+            // 
+            this.button3.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(225)))), ((int)(((byte)(108)))), ((int)(((byte)(0)))));
+            this.button3.FlatAppearance.BorderSize = 0;
+            this.button3.FlatAppearance.MouseDownBackColor = System.Drawing.Color.Transparent;
+            this.button3.FlatAppearance.MouseOverBackColor = System.Drawing.Color.Transparent;
+            this.button3.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.button3.Font = new System.Drawing.Font("Calibri", 14.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.button3.ForeColor = System.Drawing.SystemColors.ButtonHighlight;
+            this.button3.Image = global::USB_ISP.Properties.Resources.start;
+            this.button3.Location = new System.Drawing.Point(28, 212);
+            this.button3.Name = "button3";
+            this.button3.Size = new System.Drawing.Size(144, 42);
+            this.button3.TabIndex = 0;
+            this.button3.Text = "Open";
+            this.button3.UseVisualStyleBackColor = true;
+            this.button3.Click += new System.EventHandler(this.button1_Click);
+            // 
             // Form1
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackgroundImage = global::USB_ISP.Properties.Resources.background;
             this.ClientSize = new System.Drawing.Size(528, 294);
+            this.Controls.Add(this.button3);
             this.Controls.Add(this.updateStateLabel);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
@@ -136,5 +156,6 @@ namespace USB_ISP
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.Label updateStateLabel;
+        private System.Windows.Forms.Button button3;
     }
 }
