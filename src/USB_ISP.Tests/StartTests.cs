@@ -13,8 +13,10 @@ namespace USB_ISP.Tests
     [Collection("HID_ROOT")]
     public class StartTests
     {
+        // 553 = 49 + 56 * 9 bytes ends one byte into its last packet; 262144 fills m_bin.
         [Theory]
-        [InlineData(500)]
+        [InlineData(553)]
+        [InlineData(262144)]
         public void Start_ProgramsTheBinBesideTheProgramIntoTheBoard(int length)
         {
             string written = Path.GetTempFileName();

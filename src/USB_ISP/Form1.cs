@@ -85,10 +85,6 @@ namespace USB_ISP
                     string fileName = f.FullName;
                     FileStream file = new FileStream(fileName, FileMode.Open);
                     Console.Write("File Size:{0}\n", file.Length);
-                    m_binLength = file.Length;
-                    // The flag is set before the size check, so a rejected oversized file still
-                    // leaves bChooseFlag true with m_binLength set but m_bin unchanged.
-                    bChooseFlag = true;
                     // 262144 bytes (0x40000) is the size of m_bin; an image of that size or
                     // smaller is loaded and zero-padded up to it.
                     if (file.Length > 262144)
@@ -99,8 +95,10 @@ namespace USB_ISP
                     }
                     BinaryReader binFile = new BinaryReader(file);
                     m_bin = binFile.ReadBytes((int)file.Length);
-                    // Padding to the full size lets the packet builders copy fixed 48- and 56-byte
-                    // chunks past the end of the image without range checks.
+                    m_binLength = file.Length;
+                    bChooseFlag = true;
+                    // Padding to the full size lets the packet builders copy past the end of the
+                    // image, up to the end of m_bin.
                     Array.Resize(ref m_bin, 262144);
 
                     file.Close();
@@ -186,7 +184,7 @@ namespace USB_ISP
                         // The first packet carries 48 image bytes and every later one 56, so
                         // m_binIndex can run past m_binLength; the last packet may hold padding
                         // from the zero-filled tail of m_bin.
-                        if (m_binIndex >= m_binLength-1){
+                        if (m_binIndex >= m_binLength){
                             m_CmdState = CmdID.CMD_RUN_APROM;
                             sendRunAPROM();
 
@@ -338,10 +336,9 @@ namespace USB_ISP
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
-            // With m_binIndex at most about 262144 + 55 after the last step, this copy stays
-            // within m_bin only while the image is shorter than the padded buffer by enough; the
-            // 262144 limit keeps the start index below that size.
-            Array.Copy(m_bin, m_binIndex, bufTxdata, 8, 56);
+            // The last packet of an image near 262144 bytes takes only what is left of m_bin; the
+            // rest of it stays zero.
+            Array.Copy(m_bin, m_binIndex, bufTxdata, 8, Math.Min(56, m_bin.Length - m_binIndex));
             m_binIndex += 56;
             m_checkSum = Checksum(bufTxdata, 64);
             report mytest = new report(0, bufTxdata);
@@ -382,8 +379,6 @@ namespace USB_ISP
                 string fileName = openBinFileDialog.FileName;           /*keep selected file path string */
                 FileStream file = new FileStream(fileName, FileMode.Open);      /*new file stream */
                 Console.Write("File Size:{0}\n", file.Length);
-                m_binLength = file.Length;
-                bChooseFlag = true;
                 if(file.Length > 262144)
                 {
                     file.Close();
@@ -392,8 +387,9 @@ namespace USB_ISP
                 }
                 BinaryReader binFile = new BinaryReader(file);            /*read file stream to binReader*/
                 m_bin = binFile.ReadBytes((int)file.Length);              /*file stream to bin array */
-                // Same padding as the automatic file search so chunk copies never fall off the end
-                // of m_bin.
+                m_binLength = file.Length;
+                bChooseFlag = true;
+                // Same padding as the automatic file search.
                 Array.Resize(ref m_bin, 262144);
                 
                 file.Close();       /* close file stream */
