@@ -230,9 +230,9 @@ namespace USB_ISP
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
             m_checkSum = Checksum(bufTxdata, 64);
             report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
             m_uCmdIndex = 3;
             m_CmdState = CmdID.CMD_CONNECT;
+            myHid.Write(mytest);
         }
         void CMD_syncpackno()
         {
