@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -11,7 +12,7 @@ using Xunit;
 namespace USB_ISP.Tests
 {
     [Collection("HID_ROOT")]
-    public class StartTests
+    public class Form1Tests
     {
         // 553 = 49 + 56 * 9 bytes ends one byte into its last packet; 262144 fills m_bin.
         [Theory]
@@ -53,6 +54,32 @@ namespace USB_ISP.Tests
             {
                 File.Delete(bin);
             }
+        }
+
+        [Fact]
+        public void PointingAtAButton_SwapsItsImageAndBack()
+        {
+            Form1 form = new Form1();
+            MethodInfo enter = typeof(Control).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo leave = typeof(Control).GetMethod("OnMouseLeave", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (string name in new[] { "button1", "button2" })
+            {
+                Button button = (Button)form.Controls[name];
+                Color normal = ((Bitmap)button.Image).GetPixel(0, 0);
+                enter.Invoke(button, new object[] { EventArgs.Empty });
+                Assert.NotEqual(normal, ((Bitmap)button.Image).GetPixel(0, 0));
+                leave.Invoke(button, new object[] { EventArgs.Empty });
+                Assert.Equal(normal, ((Bitmap)button.Image).GetPixel(0, 0));
+            }
+        }
+
+        [Fact]
+        public void ExitButton_ClosesTheWindow()
+        {
+            Form1 form = new Form1();
+            form.Show();
+            ((Button)form.Controls["button1"]).PerformClick();
+            Assert.True(form.IsDisposed);
         }
     }
 }
