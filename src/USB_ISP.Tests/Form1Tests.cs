@@ -15,10 +15,12 @@ namespace USB_ISP.Tests
     public class Form1Tests
     {
         // 553 = 49 + 56 * 9 bytes ends one byte into its last packet; 262144 fills m_bin.
+        // A reply held longer than the timer's 100 ms lets the progress bar tick while the last
+        // packet is out.
         [Theory]
-        [InlineData(553)]
-        [InlineData(262144)]
-        public void Start_ProgramsTheBinBesideTheProgramIntoTheBoard(int length)
+        [InlineData(553, 150)]
+        [InlineData(262144, 0)]
+        public void Start_ProgramsTheBinBesideTheProgramIntoTheBoard(int length, int replyDelay)
         {
             string written = Path.GetTempFileName();
             Board board = new Board(written);
@@ -34,8 +36,9 @@ namespace USB_ISP.Tests
             {
                 Form1 form = new Form1();
                 form.Show();
-                ((Button)form.Controls["button2"]).PerformClick();
                 Hid hid = (Hid)typeof(Form1).GetField("myHid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                hid.DataReceived += (sender, reply) => Thread.Sleep(replyDelay);
+                ((Button)form.Controls["button2"]).PerformClick();
                 Stopwatch clock = Stopwatch.StartNew();
                 while ((form.Controls["updateStateLabel"].Text != "Update successfully" || hid.Opened) && clock.Elapsed.TotalSeconds < 60)
                 {

@@ -402,7 +402,7 @@ namespace USB_ISP
         private void timer1_Tick(object sender, EventArgs e)
         {
             if ((int)CmdID.CMD_UPDATE_APROM == (int)m_CmdState)
-                progressBar1.Value = (int)(m_binIndex * 100 / m_binLength);
+                progressBar1.Value = (int)(Math.Min(m_binIndex, m_binLength) * 100 / m_binLength);
             else if ((int)CmdID.CMD_RUN_APROM == (int)m_CmdState)
             {
                 progressBar1.Value = 100;
