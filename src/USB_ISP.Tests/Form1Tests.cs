@@ -59,6 +59,48 @@ namespace USB_ISP.Tests
             }
         }
 
+        // A refused oversized file must leave nothing to program: with the board there, the next
+        // Start, with no .bin left, says "No binary file" and opens nothing.
+        [Fact]
+        public void Start_AfterAnOversizedBin_HasNoBinaryToProgram()
+        {
+            Board board = new Board(Path.GetTempFileName());
+            new Thread(board.Run) { IsBackground = true }.Start();
+            Environment.SetEnvironmentVariable("HID_ROOT", board.Root);
+            string bin = Path.Combine(Application.StartupPath, "image.bin");
+            File.WriteAllBytes(bin, new byte[262145]);
+            Form1 form = new Form1();
+            form.Show();
+            Hid hid = (Hid)typeof(Form1).GetField("myHid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            int dialogs = 0;
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (sender, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms)
+                    if (dialog.Modal)
+                    {
+                        dialog.Close();
+                        dialogs++;
+                        return;
+                    }
+            };
+            closer.Start();
+            try
+            {
+                ((Button)form.Controls["button2"]).PerformClick();
+            }
+            finally
+            {
+                File.Delete(bin);
+            }
+            ((Button)form.Controls["button2"]).PerformClick();
+            closer.Dispose();
+
+            Assert.Equal(2, dialogs);
+            Assert.False(hid.Opened);
+            form.Close();
+        }
+
         [Fact]
         public void PointingAtAButton_SwapsItsImageAndBack()
         {
