@@ -223,7 +223,7 @@ namespace USB_ISP
         {
             byte[] bufTxdata = new byte[64];    /* data buffer */
             m_uCmdIndex = 18;
-            bufTxdata[0] = 0xAE;
+            bufTxdata[0] = (byte)CmdID.CMD_CONNECT;
             bufTxdata[4] = (byte)(m_uCmdIndex & 0x000000FF);
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
@@ -240,7 +240,7 @@ namespace USB_ISP
             // Restarts numbering at 1 and sends that value as the new packet number (byte 8);
             // after the send the index is 3, so the device must answer with 2.
             m_uCmdIndex = 1;
-            bufTxdata[0] = 0xA4;
+            bufTxdata[0] = (byte)CmdID.CMD_SYNC_PACKNO;
             bufTxdata[4] = (byte)(m_uCmdIndex & 0x000000FF);
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
@@ -256,7 +256,7 @@ namespace USB_ISP
             byte[] bufTxdata = new byte[64];    /* data buffer */
             /*include total 64 bytes */
             m_uCmdIndex = 1;
-            bufTxdata[0] = 0xA6;
+            bufTxdata[0] = (byte)CmdID.CMD_GET_VERSION;
             bufTxdata[4] = (byte)(m_uCmdIndex & 0x000000FF);
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
@@ -272,7 +272,7 @@ namespace USB_ISP
             byte[] bufTxdata = new byte[64];    /* data buffer */
             /*include total 64 bytes */
             m_uCmdIndex = 1;
-            bufTxdata[0] = 0xB1;
+            bufTxdata[0] = (byte)CmdID.CMD_GET_DEVICEID;
             bufTxdata[4] = (byte)(m_uCmdIndex & 0x000000FF);
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
@@ -287,7 +287,7 @@ namespace USB_ISP
             byte[] bufTxdata = new byte[64];    /* data buffer */
             /*include total 64 bytes */
             m_uCmdIndex = 1;
-            bufTxdata[0] = 0xA3;
+            bufTxdata[0] = (byte)CmdID.CMD_ERASE_ALL;
             bufTxdata[4] = (byte)(m_uCmdIndex & 0x000000FF);
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
@@ -304,7 +304,7 @@ namespace USB_ISP
         void CMD_startSendAPROM()
         {
             byte[] bufTxdata = new byte[64];    /* data buffer */
-            bufTxdata[0] = 0xA0;
+            bufTxdata[0] = (byte)CmdID.CMD_UPDATE_APROM;
             bufTxdata[4] = (byte)(m_uCmdIndex & 0x000000FF);
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
@@ -352,7 +352,7 @@ namespace USB_ISP
         void sendRunAPROM()
         {
             byte[] bufTxdata = new byte[64];
-            bufTxdata[0] = 0xAB;
+            bufTxdata[0] = (byte)CmdID.CMD_RUN_APROM;
             bufTxdata[4] = (byte)(m_uCmdIndex & 0x000000FF);
             bufTxdata[5] = (byte)((m_uCmdIndex & 0x0000FF00) >> 8);
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
