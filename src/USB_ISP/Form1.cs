@@ -401,9 +401,9 @@ namespace USB_ISP
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            if ((int)CmdID.CMD_UPDATE_APROM == (int)m_CmdState)
+            if (m_CmdState == CmdID.CMD_UPDATE_APROM)
                 progressBar1.Value = (int)(Math.Min(m_binIndex, m_binLength) * 100 / m_binLength);
-            else if ((int)CmdID.CMD_RUN_APROM == (int)m_CmdState)
+            else if (m_CmdState == CmdID.CMD_RUN_APROM)
             {
                 progressBar1.Value = 100;
                 updateStateLabel.Text = "Update successfully";
