@@ -229,10 +229,9 @@ namespace USB_ISP
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
             m_uCmdIndex = 3;
             m_CmdState = CmdID.CMD_CONNECT;
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
         }
         void CMD_syncpackno()
         {
@@ -247,8 +246,7 @@ namespace USB_ISP
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
             bufTxdata[8] = 0x01;
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
             m_uCmdIndex += 2;
         }
         void CMD_getversion()
@@ -262,8 +260,7 @@ namespace USB_ISP
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
             m_uCmdIndex += 2;
       
         }
@@ -278,8 +275,7 @@ namespace USB_ISP
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
             m_uCmdIndex += 2;
         }
         void CMD_erase_all()
@@ -293,8 +289,7 @@ namespace USB_ISP
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
             m_uCmdIndex += 2;
         }
         /// <summary>
@@ -321,8 +316,7 @@ namespace USB_ISP
             Array.Copy(m_bin, 0, bufTxdata, 16, 48);
             m_binIndex = 48;
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
             m_uCmdIndex += 2;
         }
         /// <summary>
@@ -341,8 +335,7 @@ namespace USB_ISP
             Array.Copy(m_bin, m_binIndex, bufTxdata, 8, Math.Min(56, m_bin.Length - m_binIndex));
             m_binIndex += 56;
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
             m_uCmdIndex += 2;
         }
         /// <summary>
@@ -358,8 +351,7 @@ namespace USB_ISP
             bufTxdata[6] = (byte)((m_uCmdIndex & 0x00FF0000) >> 16);
             bufTxdata[7] = (byte)((m_uCmdIndex & 0xFF000000) >> 24);
             m_checkSum = Checksum(bufTxdata, 64);
-            report mytest = new report(0, bufTxdata);
-            myHid.Write(mytest);
+            myHid.Write(new report(0, bufTxdata));
             m_uCmdIndex += 2;
         }
 
