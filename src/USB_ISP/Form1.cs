@@ -158,14 +158,14 @@ namespace USB_ISP
             RecDataBuffer = e.reportBuff;
             // The device replies with the checksum it computed over our last packet in bytes 0-1
             // and a packet number in bytes 4-7; both are compared against what was just sent.
-            ushort chksume = BitConverter.ToUInt16(RecDataBuffer, 0);
+            ushort chksum = BitConverter.ToUInt16(RecDataBuffer, 0);
             Int32 packetnum = BitConverter.ToInt32(RecDataBuffer, 4); 
             // Each reply advances the state machine by one packet; a reply whose checksum or
             // packet number does not match is dropped without resending, so the transfer then
             // waits with no timeout.
             switch (m_CmdState){
                 case CmdID.CMD_CONNECT:
-                    if (m_checkSum != chksume)
+                    if (m_checkSum != chksum)
                         break;
                     CMD_syncpackno();
                     m_CmdState = CmdID.CMD_SYNC_PACKNO;
@@ -174,13 +174,13 @@ namespace USB_ISP
                     // Packets go out with odd numbers and the device answers with the next even
                     // one; m_uCmdIndex has already been bumped by 2, so the expected reply number
                     // is m_uCmdIndex - 1.
-                    if (m_checkSum != chksume || (m_uCmdIndex - 1) != packetnum)
+                    if (m_checkSum != chksum || (m_uCmdIndex - 1) != packetnum)
                         break;
                     m_CmdState = CmdID.CMD_UPDATE_APROM;
                     CMD_startSendAPROM();
                     break;
                 case CmdID.CMD_UPDATE_APROM:
-                    if (m_checkSum == chksume && (m_uCmdIndex - 1) == packetnum){
+                    if (m_checkSum == chksum && (m_uCmdIndex - 1) == packetnum){
                         // The first packet carries 48 image bytes and every later one 56, so
                         // m_binIndex can run past m_binLength; the last packet may hold padding
                         // from the zero-filled tail of m_bin.
@@ -264,7 +264,7 @@ namespace USB_ISP
             m_uCmdIndex += 2;
       
         }
-        void CMD_devideID()
+        void CMD_deviceID()
         {
             byte[] bufTxdata = new byte[64];    /* data buffer */
             /*include total 64 bytes */
@@ -438,11 +438,11 @@ namespace USB_ISP
         {
             if (e.Button == MouseButtons.Left)
             {
-                Point myPosittion = MousePosition;
+                Point myPosition = MousePosition;
                 // Subtracting the press point keeps the grabbed spot under the cursor while
                 // dragging the borderless window.
-                myPosittion.Offset(-mPoint.X, -mPoint.Y);
-                Location = myPosittion;
+                myPosition.Offset(-mPoint.X, -mPoint.Y);
+                Location = myPosition;
             }
         }
     }
