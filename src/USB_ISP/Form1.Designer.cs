@@ -123,7 +123,7 @@ namespace USB_ISP
             this.button3.TabIndex = 0;
             this.button3.Text = "Open";
             this.button3.UseVisualStyleBackColor = true;
-            this.button3.Click += new System.EventHandler(this.button1_Click);
+            this.button3.Click += new System.EventHandler(this.button3_Click);
             // 
             // Form1
             // 

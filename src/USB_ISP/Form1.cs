@@ -355,7 +355,7 @@ namespace USB_ISP
             m_uCmdIndex += 2;
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void button3_Click(object sender, EventArgs e)
         {
             /* get current Directory */
             string curDirectory = Directory.GetCurrentDirectory();
